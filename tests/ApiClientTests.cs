@@ -3,10 +3,12 @@ using GarviLia.Models;
 using GarviLia.Services;
 using Xunit;
 
+// Testler sırayla çalışır: test sunucusu tek port (5080) kullanır, Mono'da aynı kayıt defteri anahtarının açık tutamakları durumu paylaşır.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GarviLia.Tests
 {
-    /// <summary>Pencerelerin ApiClient üzerinden yaptığı işler; hepsi aynı porttaki sunucuyu kullandığından tek koleksiyonda sırayla çalışır.</summary>
-    [Collection("Sunucu")]
+    /// <summary>Pencerelerin ApiClient üzerinden yaptığı işler; hepsi paketteki ApiUrl'deki test sunucusunu kullanır.</summary>
     public class ApiClientTests
     {
         [Fact]
