@@ -19,7 +19,7 @@ namespace GarviLia.Services
     {
 /// <summary>Uygulama kendini güncellerken geçici dosyadan başlattığında verilen argüman.</summary>
 public const string YazArgumani = "--guncelle-yaz";
-private static string FirmaKodu =>
+internal static string FirmaKodu =>
     !string.IsNullOrWhiteSpace(FirmaAyar.Yukle().Kod) ? FirmaAyar.Yukle().Kod! : "genel";
 
 private static string YeniExeYolu =>

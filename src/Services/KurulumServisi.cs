@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using GarviLia.Models;
 
 namespace GarviLia.Services
 {
@@ -16,9 +15,8 @@ namespace GarviLia.Services
         /// <summary>Kurulum yapılıp kurulu kopya başlatıldıysa true; kurulu kopyadan çalışıyorsa veya kopyalanamadıysa false.</summary>
         public static bool Calistir(string[] argumanlar)
         {
-            string? kod = FirmaAyar.Yukle().Kod;
             string klasor = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "GarviLia", string.IsNullOrWhiteSpace(kod) ? "genel" : kod!);
+                "GarviLia", GuncellemeServisi.FirmaKodu);
             string ben = Assembly.GetEntryAssembly()!.Location;
             string hedef = Path.Combine(klasor, Path.GetFileName(ben));
             if (string.Equals(Path.GetFullPath(ben), Path.GetFullPath(hedef), StringComparison.OrdinalIgnoreCase))

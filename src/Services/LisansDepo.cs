@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
-using GarviLia.Models;
 
 namespace GarviLia.Services
 {
@@ -12,11 +11,8 @@ namespace GarviLia.Services
     /// </summary>
     public static class LisansDepo
     {
-        private static RegistryKey Anahtar()
-        {
-            string? kod = FirmaAyar.Yukle().Kod;
-            return Registry.CurrentUser.CreateSubKey(@"Software\GarviLia\" + (string.IsNullOrWhiteSpace(kod) ? "genel" : kod));
-        }
+        private static RegistryKey Anahtar() =>
+            Registry.CurrentUser.CreateSubKey(@"Software\GarviLia\" + GuncellemeServisi.FirmaKodu);
 
         /// <summary>Kayıtlı hesabı okur; kayıt yoksa boş metinler döner.</summary>
         public static (string KullaniciAdi, string Sifre) KimlikOku()
