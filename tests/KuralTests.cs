@@ -14,6 +14,9 @@ namespace GarviLia.Tests
             Assert.Equal("Lisans yok", JsonHelper.HataMesajiCikart("{\"hata\":\"Lisans yok\",\"detail\":\"d\"}"));
             Assert.Equal("Ad \"boş\"\nŞifre kısa\nŞifre zayıf", JsonHelper.HataMesajiCikart(
                 "{\"errors\":{\"Ad\":[\"Ad \\\"boş\\\"\"],\"Sifre\":[\"Şifre kısa\",\"Şifre zayıf\"]},\"title\":\"t\"}"));
+            // Sunucunun \uXXXX kaçışlı Türkçe harfleri çözülür.
+            Assert.Equal("Lisans bulunamadı.", JsonHelper.HataMesajiCikart("{\"hata\":\"Lisans bulunamad\\u0131.\"}"));
+            Assert.Equal("Şifre kısa.", JsonHelper.HataMesajiCikart("{\"errors\":{\"Sifre\":[\"\\u015eifre k\\u0131sa.\"]}}"));
             Assert.Equal("Ayrıntı", JsonHelper.HataMesajiCikart("{\"errors\":{},\"title\":\"Başlık\",\"detail\":\"Ayrıntı\"}"));
             Assert.Equal("Başlık", JsonHelper.HataMesajiCikart("{\"status\":500,\"title\":\"Başlık\"}"));
             Assert.Equal("İşlem başarısız oldu.", JsonHelper.HataMesajiCikart(" "));

@@ -95,6 +95,10 @@ namespace GarviLia.Services
                             case 'n': sb.Append('\n'); break;
                             case 'r': sb.Append('\r'); break;
                             case 't': sb.Append('\t'); break;
+                            case 'u':
+                                if (idx + 4 < json.Length && int.TryParse(json.Substring(idx + 1, 4), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out int kod)) { sb.Append((char)kod); idx += 4; }
+                                else sb.Append('u');
+                                break;
                             default: sb.Append(json[idx]); break;
                         }
                     }
@@ -141,7 +145,8 @@ namespace GarviLia.Services
                     {
                         foreach (System.Text.RegularExpressions.Match deger in System.Text.RegularExpressions.Regex.Matches(dizi.Groups[1].Value, "\"((?:[^\"\\\\]|\\\\.)*)\""))
                         {
-                            string metin = deger.Groups[1].Value.Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\n", "\n").Replace("\\r", "").Replace("\\t", " ");
+                            string metin = System.Text.RegularExpressions.Regex.Replace(deger.Groups[1].Value, "\\\\(?:\\\\|u([0-9a-fA-F]{4}))",
+                                m => m.Groups[1].Success ? ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString() : m.Value).Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\n", "\n").Replace("\\r", "").Replace("\\t", " ");
                             if (!string.IsNullOrWhiteSpace(metin)) parcalar.Add(metin);
                         }
                     }
