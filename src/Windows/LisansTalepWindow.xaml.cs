@@ -197,7 +197,7 @@ namespace GarviLia.Windows
             var parcalar = adSoyad.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             // Splits at the first space only. "Ali Veli Can" becomes "Ali" and "Veli Can"; a
             // single word leaves the surname empty.
-            string istinadi = parcalar.Length > 0 ? parcalar[0] : adSoyad;
+            string adi      = parcalar.Length > 0 ? parcalar[0] : adSoyad;
             string soyadi   = parcalar.Length > 1 ? parcalar[1] : string.Empty;
 
             // Disabling prevents a second submission while the request is awaited. The finally
@@ -211,8 +211,8 @@ namespace GarviLia.Windows
                 string cihaz       = Environment.MachineName;
                 string donanimJson = JsonHelper.SerializeObject(SystemInfoCollector.Collect());
 
-                var (ok, talepId, talepNo, hata) = await ApiClient.LisansTalebiAsync(
-                    istinadi, soyadi, eposta, telefon,
+                var (ok, _, talepNo, hata) = await ApiClient.LisansTalebiAsync(
+                    adi, soyadi, eposta, telefon,
                     kullaniciAdi, sifre,
                     cariAdi, lguid, donanimImza, cihaz, donanimJson,
                     adres, il, ilce, vergiDairesi, vergiNo);
