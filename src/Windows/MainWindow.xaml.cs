@@ -144,10 +144,10 @@ namespace GarviLia.Windows
 
             // Default #2B2D42 gives (0.299·43 + 0.587·45 + 0.114·66)/255 ≈ 0.18, so the background
             // counts as dark.
-            bool miniKoyu = Parlaklik(anaBg) < 0.55;
-            var metinColor = miniKoyu ? Color.FromRgb(0xFF, 0xFF, 0xFF) : Color.FromRgb(0x1F, 0x29, 0x37);
+            bool zeminKoyu = Parlaklik(anaBg) < 0.55;
+            var metinColor = zeminKoyu ? Color.FromRgb(0xFF, 0xFF, 0xFF) : Color.FromRgb(0x1F, 0x29, 0x37);
             // Alpha 0xCC gives labels about 80% opaque white on a dark background.
-            var labelColor = miniKoyu ? Color.FromArgb(0xCC, 0xFF, 0xFF, 0xFF) : Color.FromRgb(0x6B, 0x72, 0x80);
+            var labelColor = zeminKoyu ? Color.FromArgb(0xCC, 0xFF, 0xFF, 0xFF) : Color.FromRgb(0x6B, 0x72, 0x80);
 
             var m = new SolidColorBrush(metinColor);
             var l = new SolidColorBrush(labelColor);
@@ -382,8 +382,7 @@ namespace GarviLia.Windows
             if (string.IsNullOrWhiteSpace(hex)) return varsayilan;
             try
             {
-                var c = (Color)ColorConverter.ConvertFromString(hex);
-                return c;
+                return (Color)ColorConverter.ConvertFromString(hex);
             }
             catch { return varsayilan; }
         }
