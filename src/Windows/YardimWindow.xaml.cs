@@ -22,11 +22,11 @@ namespace GarviLia.Windows
 
             // Stays true only when phone, e-mail and address are all blank. The "no contact info"
             // line then replaces the empty rows.
-            bool bosVar = true;
+            bool hepsiBos = true;
             if (!string.IsNullOrWhiteSpace(telefon))
             {
                 TxtTelefon.Text = telefon!.Trim();
-                bosVar = false;
+                hepsiBos = false;
             }
             else
             {
@@ -35,7 +35,7 @@ namespace GarviLia.Windows
             if (!string.IsNullOrWhiteSpace(eposta))
             {
                 TxtEposta.Text = eposta!.Trim();
-                bosVar = false;
+                hepsiBos = false;
             }
             else
             {
@@ -44,14 +44,14 @@ namespace GarviLia.Windows
             if (!string.IsNullOrWhiteSpace(adres))
             {
                 TxtAdres.Text = adres!.Trim();
-                bosVar = false;
+                hepsiBos = false;
             }
             else
             {
                 SatirAdres.Visibility = Visibility.Collapsed;
             }
 
-            if (bosVar)
+            if (hepsiBos)
             {
                 TxtBos.Visibility = Visibility.Visible;
             }
